@@ -14,6 +14,8 @@ public class SceneBootChannel : ScriptableObject
 
     public void BootCreatedSignal(Boot boot)
     {
-        root.OnBootCreated(boot);
+        // Local test mode runs without a Root.
+        if (root)
+            root.OnBootCreated(boot);
     }
 }
