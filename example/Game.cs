@@ -148,7 +148,8 @@ public static class Game
 
     static void Dump(GameObject go, string indent)
     {
-        var sb = new StringBuilder($"{indent}{go.name}{(go.activeSelf ? "" : " (inactive)")} {go.transform.position}");
+        var rotation = go.transform.rotation;
+        var sb = new StringBuilder($"{indent}{go.name}{(go.activeSelf ? "" : " (inactive)")} {go.transform.position}{(rotation.w > 0.9999f ? "" : " rot " + rotation)}");
         foreach (var c in go.GetComponents<Component>())
         {
             var state = Describe(c);

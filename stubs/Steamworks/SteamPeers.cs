@@ -74,6 +74,20 @@ namespace Steamworks
             Post(new GameLobbyJoinRequested_t { m_steamIDLobby = new CSteamID(lobby.id), m_steamIDFriend = peer });
         }
 
+        // The friend's game server runs: its lobby publishes its id as "address" and "serverRunning" = "1".
+        public static void RunServer(string name)
+        {
+            var peer = Friend(name).m_SteamID;
+            if (LobbyOf(peer) is not LobbyInfo lobby || lobby.Owner != peer)
+            {
+                Debug.LogWarning($"[Steam] {name} owns no lobby");
+                return;
+            }
+            lobby.data["address"] = peer.ToString();
+            lobby.data["serverRunning"] = "1";
+            PostToMembers(lobby, new LobbyDataUpdate_t { m_ulSteamIDLobby = lobby.id, m_ulSteamIDMember = lobby.id });
+        }
+
         // Clears every lobby, friend, callback, queued result and the SteamManager, for a clean start.
         public static void Reset()
         {
