@@ -19,14 +19,16 @@ public abstract class Play
     protected static Boot Boot => UnityEngine.Object.FindObjectOfType<Boot>();
     protected static Player Me => Boot.playersFactory.myPlayer;
 
-    protected static string Captured(params string[] lines)
+    protected static string Captured(params string[] lines) => Captured(() => Do(lines));
+
+    protected static string Captured(Action act)
     {
         var old = Console.Out;
         var writer = new StringWriter();
         Console.SetOut(writer);
         try
         {
-            Do(lines);
+            act();
         }
         finally
         {
