@@ -21,6 +21,7 @@ public class MapJobTests : Play
         EnterMapAsHost();
 
         Assert.NotNull(Boot.map);
+        Assert.Same(Boot.map, Boot.buildingsFactory.map);
         Assert.Equal(Boot.map.buildings.OrderBy(b => b.name), Boot.buildingsFactory.buildings.OrderBy(b => b.name));
         Assert.Contains(Building("PlankA"), Boot.buildingsFactory.buildings);
         Assert.Equal(2, Boot.toolsFactory.tools.Count);

@@ -103,8 +103,9 @@ public class MenuJobTests : Play
     public void J8_FriendsInviteJoinsTheirLobbyThroughTheBridge()
     {
         StartMenu();
-        Do("peer invite Bo", "wait 2");
+        var output = Captured("peer invite Bo", "wait 2");
 
+        Assert.Contains("External join flow finished", output);
         Assert.Equal(SteamPeers.Friend("Bo").m_SteamID.ToString(), Lobby.CurrentLobby.Members[0].Id);
         Assert.False(Lobby.CurrentLobby.IsOwner);
         Assert.Equal("Bo", ModelName(1));

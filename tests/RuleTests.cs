@@ -71,6 +71,18 @@ public class RuleTests : Play
     }
 
     [Fact]
+    public void HeldBuildingTurnsTheShortWayToTheHook()
+    {
+        StartLocalMap();
+        var plank = Building("PlankA");
+        Do("press e", "wait 0.5", "key r down", "wait 0.26", "key r up", "wait 0.6");
+
+        // The hook turned 260 degrees forward, so the plank turns 100 degrees back to meet it, its
+        // front rising without ever facing backwards.
+        Assert.True(plank.transform.forward.y > 0.5f && plank.transform.forward.z > 0.3f);
+    }
+
+    [Fact]
     public void ThrowSpeedIsCappedAfterTheLongestHold()
     {
         StartLocalMap();
