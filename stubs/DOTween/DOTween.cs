@@ -46,8 +46,6 @@ namespace DG.Tweening
         }
 
         /// <summary>Number of running tweens (host readback).</summary>
-        public static int TotalPlayingTweens() => tweens.Count;
-
         public static void KillAll(bool complete = false)
         {
             foreach (var t in tweens.ToArray())

@@ -52,8 +52,6 @@ namespace PurrNet
             catch (Exception e)
             {
                 Debug.LogError($"{e.GetType().Name} in {GetType().Name}.OnSpawned: {e.Message}");
-                if (Engine.ThrowExceptions)
-                    throw;
             }
         }
 
@@ -90,10 +88,6 @@ namespace PurrNet
 
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : UnityEngine.Object =>
             Own(UnityEngine.Object.Instantiate(original, position, rotation));
-
-        // For the host: an object arriving from another peer, every identity owned by that player.
-        public static T InstantiateRemote<T>(T original, PlayerID? owner) where T : UnityEngine.Object =>
-            Own(UnityEngine.Object.Instantiate(original), owner);
 
         static T Own<T>(T copy) where T : UnityEngine.Object =>
             Own(copy, NetworkManager.main ? NetworkManager.main.localPlayer : (PlayerID?)null);

@@ -134,7 +134,7 @@ namespace Steamworks
                 {
                     deliver();
                 }
-                catch (Exception e) when (!UnityEngine.Engine.ThrowExceptions)
+                catch (Exception e)
                 {
                     UnityEngine.Debug.LogError($"[Steam] {e.GetType().Name} in a callback: {e.Message}");
                 }

@@ -48,9 +48,6 @@ namespace UnityEngine
 
         /// <summary>Every trigger set, in order (host readback).</summary>
         public readonly List<string> triggers = new List<string>();
-        public IReadOnlyDictionary<string, bool> bools => boolValues;
-        public IReadOnlyDictionary<string, float> floats => floatValues;
-        public IReadOnlyList<AnimatorState> stateList => states;
 
         /// <summary>Host setup: a state entered while boolParameter is true; the first match wins.</summary>
         public AnimatorState AddState(string clipName, float length, string boolParameter, params StateMachineBehaviour[] behaviours)
@@ -61,8 +58,6 @@ namespace UnityEngine
         }
 
         /// <summary>Host setup: the state played when no bool of a state is set ("Idle", length 1, by default).</summary>
-        public void SetDefaultState(string clipName, float length, params StateMachineBehaviour[] behaviours) =>
-            defaultState = new AnimatorState { clipName = clipName, length = length, behaviours = behaviours ?? new StateMachineBehaviour[0] };
 
         public void SetBool(string name, bool value) => boolValues[name] = value;
         public bool GetBool(string name) => boolValues.TryGetValue(name, out var v) && v;

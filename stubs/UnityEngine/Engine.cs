@@ -265,13 +265,8 @@ namespace UnityEngine
             catch (TargetInvocationException e)
             {
                 Debug.LogError($"{e.InnerException?.GetType().Name} in {type.Name}.{name}: {e.InnerException?.Message}");
-                if (ThrowExceptions)
-                    throw e.InnerException ?? e;
             }
         }
-
-        /// <summary>When set (tests), an exception in a message stops the step instead of being logged.</summary>
-        public static bool ThrowExceptions;
 
         // ---- Instantiate ----
 

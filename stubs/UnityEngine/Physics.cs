@@ -70,7 +70,6 @@ namespace UnityEngine
         [SerializeField] float m_Mass = 1f;
         [SerializeField] Vector3 m_Velocity, m_AngularVelocity;
         public bool isKinematic;
-        public bool useGravity = true;
         internal Vector3 force, torque, hitVelocity;
 
         public float mass { get => m_Mass; set => m_Mass = Mathf.Max(value, 1e-7f); }
@@ -320,7 +319,7 @@ namespace UnityEngine
 
         static void Move(Rigidbody rb, float dt, List<Collider> shape, List<Box> statics)
         {
-            var v = rb.linearVelocity + (rb.force / rb.mass + (rb.useGravity ? gravity : Vector3.zero)) * dt;
+            var v = rb.linearVelocity + (rb.force / rb.mass + gravity) * dt;
             var w = rb.angularVelocity + InverseInertia(rb, rb.torque) * dt;
             if (w.magnitude > MaxAngular)
                 w = w.normalized * MaxAngular;

@@ -19,8 +19,6 @@ namespace UnityEngine
         }
 
         public Transform root => _parent == null ? this : _parent.root;
-        public int childCount => children.Count;
-        public Transform GetChild(int i) => children[i];
         public IEnumerator GetEnumerator() => children.GetEnumerator();
 
         public void SetParent(Transform newParent) => SetParent(newParent, true);
