@@ -192,7 +192,7 @@ public class MapJobTests : Play
         Do("mouse left down", "wait 0.3", "mouse left up", "wait 0.1", "mouse left down", "wait 0.3", "mouse left up", "wait 0.1");
         Assert.False(bob.ragdoll.mainCollider.enabled);
         Assert.False(bob.ragdoll.animator.enabled);
-        Assert.True(bob.ragdoll.ragdolPushAcceptors.Any(rb => rb.linearVelocity.magnitude > 0.1f));
+        Assert.Contains(bob.ragdoll.ragdolPushAcceptors, rb => rb.linearVelocity.magnitude > 0.1f);
 
         Do("wait 3");
         Assert.True(bob.ragdoll.mainCollider.enabled);

@@ -328,20 +328,22 @@ namespace UnityEngine
                         continue;
                     if (ft.IsArray)
                         f.SetValue(c, Array.CreateInstance(ft.GetElementType(), 0));
-                    else if (ft.IsClass && !ft.IsAbstract && ft.IsSerializable && ft.GetConstructor(Type.EmptyTypes) != null)
+                    else if (ft.IsClass && !ft.IsAbstract && IsSerializable(ft) && ft.GetConstructor(Type.EmptyTypes) != null)
                         f.SetValue(c, Activator.CreateInstance(ft));
                 }
         }
 
+        static bool IsSerializable(Type t) => t.IsDefined(typeof(SerializableAttribute), false);
+
         static bool Serialized(FieldInfo f) =>
-            !f.IsStatic && !f.IsInitOnly && !f.IsNotSerialized && !typeof(Delegate).IsAssignableFrom(f.FieldType)
+            !f.IsStatic && !f.IsInitOnly && !f.IsDefined(typeof(NonSerializedAttribute)) && !typeof(Delegate).IsAssignableFrom(f.FieldType)
             && (f.IsPublic || f.IsDefined(typeof(SerializeField)));
 
         static void CopyFields(object from, object to, Type type, Type stop, Dictionary<object, object> map)
         {
             for (var t = type; t != null && t != stop && t != typeof(object); t = t.BaseType)
                 foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                    if (Serialized(f) && (f.FieldType.IsValueType || f.FieldType.IsSerializable || typeof(Object).IsAssignableFrom(f.FieldType)
+                    if (Serialized(f) && (f.FieldType.IsValueType || IsSerializable(f.FieldType) || typeof(Object).IsAssignableFrom(f.FieldType)
                             || f.FieldType.IsArray || f.FieldType.IsInterface || f.FieldType == typeof(object)))
                         f.SetValue(to, CloneValue(f.GetValue(from), map));
         }
@@ -368,7 +370,7 @@ namespace UnityEngine
                     return newList;
             }
             var type = value.GetType();
-            if (type.IsValueType || !type.IsSerializable)
+            if (type.IsValueType || !IsSerializable(type))
                 return value;
             if (map.TryGetValue(value, out var done))
                 return done;
