@@ -171,7 +171,7 @@ public static class Game
         Canvas cv => cv.enabled ? "on" : "off",
         BoxCollider b => $"size {b.size}{(b.enabled ? "" : " off")}",
         Rigidbody r => $"mass {r.mass:0.##} v {r.linearVelocity}{(r.isKinematic ? " kinematic" : "")}",
-        Animator a => $"{a.GetCurrentAnimatorClipInfo(0)[0].clip.name} inAir {a.GetBool("inAir")} speed {a.GetFloat("speed"):0.##}{(a.enabled ? "" : " off")}",
+        Animator a => $"{a.GetCurrentAnimatorClipInfo(0)[0].clip.name} speed {a.GetFloat("speed"):0.##} {string.Join(' ', new[] { "inAir", "hammer", "drill", "saw" }.Where(a.GetBool))}{(a.enabled ? "" : " off")}",
         LineRenderer l => $"points {l.positionCount}",
         Health h => $"{h.health:0.#}",
         PlayerNet p => $"name '{p.playerName.value}' owner {p.owner}",
