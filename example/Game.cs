@@ -131,17 +131,19 @@ public static class Game
     {
         if (w[1] == "map")
         {
-            var map = UnityEngine.Object.Instantiate(scenes.mapPrefab);
-            foreach (var identity in map.GetComponentsInChildren<NetworkIdentity>())
-                identity.GiveOwnership(new PlayerID(1));
+            Own(UnityEngine.Object.Instantiate(scenes.mapPrefab), new PlayerID(1));
             return;
         }
         var position = w.Length > 5 ? new Vector3(F(w[3]), F(w[4]), F(w[5])) : new Vector3(0, 0.9f, 3);
         var player = UnityEngine.Object.Instantiate(scenes.playerPrefab, position, Quaternion.identity);
-        var owner = new PlayerID(nextRemotePlayer++);
-        foreach (var identity in player.GetComponentsInChildren<NetworkIdentity>())
-            identity.GiveOwnership(owner);
+        Own(player, new PlayerID(nextRemotePlayer++));
         player.netIdentity.playerName.value = w.Length > 2 ? w[2] : "Guest";
+    }
+
+    static void Own(Component root, PlayerID owner)
+    {
+        foreach (var identity in root.GetComponentsInChildren<NetworkIdentity>())
+            identity.GiveOwnership(owner);
     }
 
     // ---- dump ----
