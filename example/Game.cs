@@ -49,6 +49,11 @@ public static class Game
         Console.WriteLine("> " + string.Join(' ', words));
         try
         {
+            // The player sees the first frame, and every due Start has run, before a command reaches the game;
+            // a peer is another machine and may act before it.
+            if (words[0] != "peer" && Time.time == 0f)
+                Engine.Step();
+            Engine.RunStarts();
             Run(words);
         }
         catch (Exception e) when (e is ArgumentException || e is FormatException || e is IndexOutOfRangeException)

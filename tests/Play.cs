@@ -54,7 +54,7 @@ public abstract class Play
     protected static void StartLocalMap()
     {
         Game.Start("--scene", "MainScene", "--local-test");
-        Do("wait 0.1", "button Spawn", "wait 0.5");
+        Do("button Spawn", "wait 0.5");
     }
 
     protected static void GrabHammer() => Do("move 0 -300", "wait 0.1", "press e", "wait 0.1", "move 0 300", "wait 0.1");

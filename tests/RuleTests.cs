@@ -13,9 +13,10 @@ public class RuleTests : Play
     [Fact]
     public void ReadyAloneDoesNothingUnlessOneCanPlay()
     {
-        StartMenu();
+        Game.Start();
+        // The first frame and every due Start run before the first click reaches the button.
+        Assert.DoesNotContain("Error", Captured("click Ready", "wait 0.1"));
         var lobby = Get<LobbyManager>("LobbyManager");
-        Do("click Ready", "wait 0.1");
         Assert.False(lobby.CurrentLobby.Members[0].IsReady);
 
         typeof(MenuUI).GetField("isOneCanPlay", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(Get<MenuUI>("Menu"), true);

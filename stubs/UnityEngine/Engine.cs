@@ -157,13 +157,7 @@ namespace UnityEngine
         public static void Step()
         {
             Time.time += StepSeconds;
-            foreach (var mb in Running())
-            {
-                if (mb.started || mb.destroyed || !mb.enabled || !mb.gameObject.activeInHierarchy)
-                    continue;
-                mb.started = true;
-                Message(mb, "Start", null);
-            }
+            RunStarts();
             Each("FixedUpdate");
             Physics.Simulate(StepSeconds);
             Each("Update");
@@ -178,6 +172,18 @@ namespace UnityEngine
             FlushDestroys();
             if (pendingScene != null)
                 LoadSceneNow(pendingScene);
+        }
+
+        /// <summary>Runs every Start that is due, without moving the clock, as the engine does before a frame's input.</summary>
+        public static void RunStarts()
+        {
+            foreach (var mb in Running())
+            {
+                if (mb.started || mb.destroyed || !mb.enabled || !mb.gameObject.activeInHierarchy)
+                    continue;
+                mb.started = true;
+                Message(mb, "Start", null);
+            }
         }
 
         /// <summary>Steps for the given simulated time, or until the application quits.</summary>
