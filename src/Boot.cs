@@ -102,6 +102,9 @@ public class Boot : MonoBehaviour
     {
         // Waits three seconds before the client presses start.
         yield return new WaitForSeconds(3);
+        // Local test mode has no Root, as in HostAsyncInit.
+        if (localTestMode)
+            yield break;
         _root.loadingUI.OnStartButtonPress();
     }
 

@@ -63,7 +63,8 @@ public class BuildingItem : NetworkBehaviour, IThrowable
     public void Rescale(float newValue)
     {
         var col = boxCollider.size;
-        // Divides out the absolute world x scale so the collider size stays in unscaled units.
+        // Divides out the absolute world x scale while the cut is applied; it is multiplied back on
+        // store, so the collider keeps the view's size.
         col /= Mathf.Abs(transform.localScale.x);
 
         var viewScale = viewTransform.localScale;
@@ -72,7 +73,7 @@ public class BuildingItem : NetworkBehaviour, IThrowable
         col = Vector3.Scale(col, myAxis);
         viewScale = Vector3.Scale(viewScale, myAxis);
         
-        boxCollider.size = col;
+        boxCollider.size = col * Mathf.Abs(transform.localScale.x);
         viewTransform.localScale = viewScale;
     }
 

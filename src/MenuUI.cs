@@ -61,10 +61,13 @@ public class MenuUI : MonoBehaviour
 
     void OnRoomChanged(Lobby arg0)
     {
-        // Each member index matches a player model index, so there must be at least as many models
-        // as lobby members.
-        for (int i = 0; i < arg0.Members.Count; i++)
+        // Each member index matches a player model index; models past the last member are hidden.
+        for (int i = 0; i < playerModels.Count; i++)
         {
+            playerModels[i].gameObject.SetActive(i < arg0.Members.Count);
+            if (i >= arg0.Members.Count)
+                continue;
+            playerModels[i].gameObject.GetComponentInChildren<Modular3DText>().Text = arg0.Members[i].DisplayName;
             playerModels[i].gameObject.GetComponentInChildren<Modular3DText>().Material =
                 arg0.Members[i].IsReady ? readyMaterial : invincibleMaterial;
         }

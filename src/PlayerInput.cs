@@ -118,7 +118,7 @@ public class PlayerInput : MonoBehaviour
         useTool2WasPressedThisFrame |= Mouse.current.rightButton.wasPressedThisFrame;
         useTool2WasReleasedThisFrame |= Mouse.current.rightButton.wasReleasedThisFrame;
 
-        jumpWasPressedThisFrame  |= jumpIsPressed;
+        jumpWasPressedThisFrame  |= Keyboard.current.spaceKey.wasPressedThisFrame;
     }
 
     public void DropBuffers()

@@ -54,7 +54,7 @@ public class PlayerInventory : MonoBehaviour
         if (equiptedTool == null)
             return;
 
-        if (!_player == _boot.playersFactory.myPlayer) return;
+        if (_player != _boot.playersFactory.myPlayer) return;
 
         if (_player.input.useToolWasPressedThisFrame) 
             StartUsingEquiptedTool();
@@ -139,6 +139,7 @@ public class PlayerInventory : MonoBehaviour
         _player.netIdentity.StopToolUseAnimationObservers();
 
         useIsHolded = false;
+        use2IsHolded = false;
         holdStartTime = float.PositiveInfinity;
 
         // The hold is already consumed, so a press during cooldown does nothing. With cooldown 1

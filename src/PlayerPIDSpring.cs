@@ -137,11 +137,11 @@ public class PlayerPIDSpring : MonoBehaviour
         // A leaky integral. With constant error e the sum settles at e*dt/(1-integralDecay); with
         // 0.99 and dt 0.02 that is about 2*e.
         integralSumm = integralSumm * integralDecay + error * fixedDeltaTime;
-        force += integralRigidity * integralSumm;
+        force -= integralRigidity * integralSumm;
 
         var damping = (error - prevLinarError) / fixedDeltaTime;
         prevLinarError = error;
-        force += differentialRigidity * damping;
+        force -= differentialRigidity * damping;
 
         // Keeps the direction and caps the length. (300,0,400) with forceMax 100 becomes
         // (60,0,80).
@@ -193,7 +193,7 @@ public class PlayerPIDSpring : MonoBehaviour
         var angMag = hookedBuilding.boxCollider.bounds.extents.magnitude;
         var inertia = hookedBuilding.buildingRigidbody.mass * angMag * angMag;
         var torque = torqueRegidity * error * inertia;
-        torque += torqueDifferentialRigidity * hookedBuilding.buildingRigidbody.angularVelocity * inertia;
+        torque -= torqueDifferentialRigidity * hookedBuilding.buildingRigidbody.angularVelocity * inertia;
 
         // Same magnitude cap as the linear force, using torqueMax.
         if (torque.magnitude > torqueMax)

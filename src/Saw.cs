@@ -102,7 +102,7 @@ public class Saw : Tool
         // Nowy lokalny rozmiar BoxCollidera
         localSize = Vector3.Scale(localSize, localScaleFactors);
 
-        newPiece.tartgetScale.value = scaleFactor * original.tartgetScale.value;
+        newPiece.tartgetScale.value = Mathf.Abs(scaleFactor) * original.tartgetScale.value;
 
         Vector3 localOffset = Vector3.Scale(cutAxis, (originalBoxSize - localSize) * 0.5f * Mathf.Sign(scaleFactor));
         newPiece.transform.position = originalPosition + (originalRotation * localOffset);

@@ -12,7 +12,8 @@ public class SteamIDReplacer : MonoBehaviour
     private void Awake()
     {
         lobbyDataHolder = FindObjectOfType<PurrLobby.LobbyDataHolder>();
-        transport = GetComponent<PurrNet.Steam.SteamTransport>();
+        if (!transport)
+            transport = GetComponent<PurrNet.Steam.SteamTransport>();
 
         // The owner keeps its own transport address.
         if(lobbyDataHolder.CurrentLobby.IsOwner)

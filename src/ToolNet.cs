@@ -59,10 +59,10 @@ public class ToolNet : NetworkBehaviour
     public void Drop()
     {
         DropObservers(toolOwner.value);
-        _tool.view.SetActive(false);
-        _tool.toolCollider.enabled = false;
+        _tool.view.SetActive(true);
+        _tool.toolCollider.enabled = true;
         
-        toolOwner.value._player.inventory.GrabToolViewObserver(_tool);
+        toolOwner.value._player.inventory.DropToolViewObserver(_tool);
         toolOwner.value = null;
     }
 

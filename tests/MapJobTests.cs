@@ -105,8 +105,10 @@ public class MapJobTests : Play
 
         Do("scroll -5", "wait 1");
         Assert.InRange(plank.transform.position.z, 0.8f, 1.2f);
+        Assert.True(plank.buildingRigidbody.linearVelocity.magnitude < 0.5f);
         Do("key r down", "wait 0.2", "key r up", "wait 1");
         Assert.True(Vector3.Dot(plank.transform.up, Vector3.up) < 0.9f);
+        Assert.True(plank.buildingRigidbody.angularVelocity.magnitude < 0.5f);
 
         Do("key q down", "wait 0.5");
         Assert.InRange(Get<Image>("dropCircle").fillAmount, 0.4f, 0.6f);
@@ -149,10 +151,14 @@ public class MapJobTests : Play
         Assert.Equal(new[] { Building("PlankA"), Building("PlankB") }, nail.connectedBuildings);
         Assert.Same(nail.highlightedMaterial, nail.nailRenderer.material);
 
-        Do("wait 1", "mouse right down", "wait 0.6", "mouse right up", "wait 0.1");
+        Do("wait 1", "mouse right down", "wait 0.6");
         Assert.Empty(Boot.toolsFactory.nails);
         Assert.False(nail);
         Assert.Null(Building("PlankA").GetComponent<HingeJoint>());
+
+        // Once the pull is used, the held right button no longer blocks the left one.
+        Do("wait 1", "mouse left down", "wait 0.6", "mouse left up", "mouse right up", "wait 0.1");
+        Assert.Single(Boot.toolsFactory.nails);
     }
 
     [Fact]

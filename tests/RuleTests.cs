@@ -84,6 +84,30 @@ public class RuleTests : Play
     }
 
     [Fact]
+    public void IntegralGainPullsTheHeldBuildingOntoTheHook()
+    {
+        StartLocalMap();
+        Me.spring.integralRigidity = 400;
+        Do("press e", "move 0 100", "wait 2");
+
+        Assert.True(Vector3.Distance(Me.spring.anchor.position, Me.spring.hook.transform.position) < 0.1f);
+    }
+
+    [Fact]
+    public void OwnersDropRequestReleasesTheToolOnTheServer()
+    {
+        StartLocalMap();
+        GrabHammer();
+        var hammer = Get<NailHammer>("Hammer");
+        hammer.toolNet.Drop();
+
+        Assert.True(hammer.view.activeSelf);
+        Assert.True(hammer.toolCollider.enabled);
+        Assert.False(Engine.Find("HammerShadow").activeSelf);
+        Assert.Null(hammer.toolNet.toolOwner.value);
+    }
+
+    [Fact]
     public void ThrowSpeedIsCappedAfterTheLongestHold()
     {
         StartLocalMap();
@@ -162,12 +186,23 @@ public class RuleTests : Play
 
         Assert.False(plank);
         var pieces = Boot.buildingsFactory.buildings.Where(b => b.name.StartsWith("Plank(Clone)")).OrderBy(b => b.transform.position.x).ToArray();
-        Assert.Equal(new[] { -0.75f, 0.25f }, pieces.Select(p => p.tartgetScale.value));
+        Assert.Equal(new[] { 0.75f, 0.25f }, pieces.Select(p => p.tartgetScale.value));
         Assert.Equal(new[] { 0.75f, 0.25f }, pieces.Select(p => (float)System.Math.Round(p.boxCollider.size.x, 3)));
         Assert.Equal(new[] { 0.75f, 0.25f }, pieces.Select(p => (float)System.Math.Round(p.viewTransform.localScale.x, 3)));
         Assert.Equal(new[] { 4.5f, 1.5f }, pieces.Select(p => (float)System.Math.Round(p.buildingRigidbody.mass, 3)));
         Assert.Equal(-0.125f, pieces[0].transform.position.x, 3);
         Assert.Equal(0.375f, pieces[1].transform.position.x, 3);
+    }
+
+    [Fact]
+    public void RescaleOfAScaledBuildingKeepsTheColliderWithTheView()
+    {
+        StartLocalMap();
+        var plank = Building("PlankA");
+        plank.transform.localScale = new Vector3(2f, 2f, 2f);
+        plank.tartgetScale.value = 0.5f;
+
+        Assert.Equal(plank.viewTransform.localScale, plank.boxCollider.size);
     }
 
     [Fact]

@@ -137,13 +137,10 @@ namespace PurrLobby
 
         void Refresh(bool entered)
         {
-            var before = entered || CurrentLobby == null ? 0 : CurrentLobby.Members.Count;
             CurrentLobby = provider.Read();
             if (dataHolder)
                 dataHolder.CurrentLobby = CurrentLobby;
-            // MenuUI writes member names only in its OnRoomJoined handler, so a friend joining
-            // (the next player model shows that name) needs OnRoomJoined whenever the list grows.
-            if (CurrentLobby.Members.Count > before)
+            if (entered)
                 OnRoomJoined.Invoke(CurrentLobby);
             OnRoomUpdated.Invoke(CurrentLobby);
             SetAllReady(CurrentLobby.Members.Count > 0 && CurrentLobby.Members.All(m => m.IsReady));
