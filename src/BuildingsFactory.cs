@@ -41,7 +41,7 @@ public class BuildingsFactory : MonoBehaviour
         building.Init(_boot, this);
     }
     
-    public void DestyBuilding(BuildingItem building)
+    public void DestroyBuilding(BuildingItem building)
     {
         buildings.Remove(building);
         Destroy(building.gameObject);

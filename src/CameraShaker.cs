@@ -5,7 +5,7 @@ using UnityEngine;
 /// </summary>
 public class CameraShaker : MonoBehaviour
 {
-    private float cameraFallofTime = 0.1f;
+    private float cameraFalloffTime = 0.1f;
     
     private Boot _boot;
     
@@ -21,7 +21,7 @@ public class CameraShaker : MonoBehaviour
     public void Shake(float duration)
     {
         _boot.cinemachineShakeCamera.AmplitudeGain = 1f;
-        cameraFallofTime = duration;
+        cameraFalloffTime = duration;
     }
 
     public void Reset()

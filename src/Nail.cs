@@ -19,7 +19,7 @@ public class Nail : MonoBehaviour
     public Material highlightedMaterial;
     public float highlightDelay = 0.1f;
     private float lastRefreshTime;
-    private bool isHighlited;
+    private bool isHighlighted;
 
     public void Init(Boot boot, ToolsFactory factory)
     {
@@ -55,10 +55,10 @@ public class Nail : MonoBehaviour
         transform.position = point;
     }
 
-    public void SwichHighlight(bool shouldHighlight)
+    public void SwitchHighlight(bool shouldHighlight)
     {
         nailRenderer.material = shouldHighlight ? highlightedMaterial : defaultMaterial;
-        isHighlited = shouldHighlight;
+        isHighlighted = shouldHighlight;
     }
 
     public void RefreshHighlight()
@@ -66,17 +66,17 @@ public class Nail : MonoBehaviour
         // Must be called repeatedly to stay lit. Refreshed at 5.00 s with a 0.1 s delay, it turns
         // off after 5.10 s.
         lastRefreshTime = Time.time;
-        SwichHighlight(true);
+        SwitchHighlight(true);
     }
 
     private void FixedUpdate()
     {
-        if (!isHighlited)
+        if (!isHighlighted)
             return;
 
         if(Time.time > highlightDelay + lastRefreshTime)
         {
-            SwichHighlight(false);
+            SwitchHighlight(false);
         }
     }
 }

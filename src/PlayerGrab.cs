@@ -177,7 +177,7 @@ public class PlayerGrab : MonoBehaviour
         else
         {
             _player.netIdentity.DelegateSpring(building.transform.InverseTransformPoint(savedHit.point), building);
-            _player.spring.SetLocalAncor(savedHit, building);
+            _player.spring.SetLocalAnchor(savedHit, building);
             
             _player.netIdentity.StartGrabObservers(building, building.transform.InverseTransformPoint(savedHit.point), savedHit.normal);
 

@@ -43,7 +43,7 @@ public class PlayerNet : PlayerIdentity<PlayerNet>
     [ObserversRpc]
     public void StartGrabObservers(BuildingItem building, Vector3 localPoint, Vector3 normal)
     {
-        _player.spring.SetLocalAncor(building, localPoint, normal);
+        _player.spring.SetLocalAnchor(building, localPoint, normal);
     }
     
     [ObserversRpc]

@@ -13,11 +13,11 @@ public class PlayerPIDSpring : MonoBehaviour
     public NetworkTransform hook;
     public Transform anchor;
     [HideInInspector] public BuildingItem hookedBuilding;
-    Vector3 integralSumm;
+    Vector3 integralSum;
     public float proportionalRigidity = 1;
     public float integralRigidity;
     public float integralDecay = 0.99f;
-    Vector3 prevLinarError;
+    Vector3 prevLinearError;
     public float differentialRigidity;
     public float forceMax = 100f;
     public float torqueRegidity = 1;
@@ -56,24 +56,24 @@ public class PlayerPIDSpring : MonoBehaviour
     public void StartSpring(RaycastHit hit, BuildingItem building)
     {
         _player.netIdentity.isGrabbingBuilding.value = true;
-        var localAncorPoint = building.transform.InverseTransformPoint(hit.point);
-        StartSpring(localAncorPoint, building);
+        var localAnchorPoint = building.transform.InverseTransformPoint(hit.point);
+        StartSpring(localAnchorPoint, building);
         // The hook's local z starts at the camera-to-hit distance. This start value is not clamped
         // to minGrabDist/maxGrabDist; only ChangeGrabDistance clamps.
         hook.transform.localPosition = Vector3.forward * Vector3.Distance(_boot.mainCameraTransform.position, hit.point);
     }
 
-    public void SetLocalAncor(RaycastHit hit, BuildingItem building)
+    public void SetLocalAnchor(RaycastHit hit, BuildingItem building)
     {
-        var localAncorPoint = building.transform.InverseTransformPoint(hit.point);
-        SetLocalAncor(building, localAncorPoint, hit.normal);
+        var localAnchorPoint = building.transform.InverseTransformPoint(hit.point);
+        SetLocalAnchor(building, localAnchorPoint, hit.normal);
     }
 
     /// <summary>
     /// Moves the anchor to a new point without resetting the integral or touching
     /// isGrabbingBuilding.
     /// </summary>
-    public void SetLocalAncor(BuildingItem building, Vector3 localPoint, Vector3 normal)
+    public void SetLocalAnchor(BuildingItem building, Vector3 localPoint, Vector3 normal)
     {
         // The rotation is set before parenting and the position after, so the anchor faces along
         // the hit normal in world space.
@@ -85,12 +85,12 @@ public class PlayerPIDSpring : MonoBehaviour
         hookedBuilding = building;
     }
 
-    public void StartSpring(Vector3 localAncorPoint, BuildingItem building)
+    public void StartSpring(Vector3 localAnchorPoint, BuildingItem building)
     {
         _player.netIdentity.isGrabbingBuilding.value = true;
         anchor.SetParent(building.buildingCollider.transform);
         building.connectedAncors.Add(anchor);
-        anchor.position = building.transform.TransformPoint(localAncorPoint);
+        anchor.position = building.transform.TransformPoint(localAnchorPoint);
         // The hook takes the building's current rotation, so the rotational error starts at zero
         // and the piece does not snap.
         hook.transform.rotation = building.transform.rotation;
@@ -98,7 +98,7 @@ public class PlayerPIDSpring : MonoBehaviour
         hookedBuilding = building;
         anchor.gameObject.SetActive(true);
         // Clears error accumulated during an earlier grab.
-        integralSumm = Vector3.zero;
+        integralSum = Vector3.zero;
         savedRotation = hookedBuilding.transform.rotation;
         savedPlayerRotation = _player.movement.cameraHolderTransform.rotation;
     }
@@ -118,13 +118,13 @@ public class PlayerPIDSpring : MonoBehaviour
         if (!_player.netIdentity.isGrabbingBuilding)
             return;
 
-        LinarFixedUpdate(fixedDeltaTime);
+        LinearFixedUpdate(fixedDeltaTime);
         RotationalFixedUpdate(fixedDeltaTime);
         if(hookedBuilding)
             _player.forceArc.RefreshArc();
     }
 
-    private void LinarFixedUpdate(float fixedDeltaTime)
+    private void LinearFixedUpdate(float fixedDeltaTime)
     {
         if (!_boot.netManager.isHost)
             return;
@@ -136,11 +136,11 @@ public class PlayerPIDSpring : MonoBehaviour
         var force = -proportionalRigidity * error;
         // A leaky integral. With constant error e the sum settles at e*dt/(1-integralDecay); with
         // 0.99 and dt 0.02 that is about 2*e.
-        integralSumm = integralSumm * integralDecay + error * fixedDeltaTime;
-        force -= integralRigidity * integralSumm;
+        integralSum = integralSum * integralDecay + error * fixedDeltaTime;
+        force -= integralRigidity * integralSum;
 
-        var damping = (error - prevLinarError) / fixedDeltaTime;
-        prevLinarError = error;
+        var damping = (error - prevLinearError) / fixedDeltaTime;
+        prevLinearError = error;
         force -= differentialRigidity * damping;
 
         // Keeps the direction and caps the length. (300,0,400) with forceMax 100 becomes

@@ -83,7 +83,7 @@ public class Saw : Tool
         _boot.toolsFactory.MigrateNails(originalBuilding, pieceBuildingA, pieceBuildingB, cutPoint, cutAxis);
 
         // 5. Usunięcie oryginalnego budynku
-        _boot.buildingsFactory.DestyBuilding(originalBuilding);
+        _boot.buildingsFactory.DestroyBuilding(originalBuilding);
     }
 
     // Metoda prywatna do stworzenia każdej z dwóch połówek

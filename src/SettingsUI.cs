@@ -23,9 +23,9 @@ public class SettingsUI : MonoBehaviour
         languageButton.onClick.AddListener(LanguageButtonPress);
         toMenuButton.onClick.AddListener(ToMenuButtonPress);
 
-        sfxSlider.onValueChanged.AddListener(SfxSliderCahnge);
-        musicSlider.onValueChanged.AddListener(MusicSliderCahnge);
-        sensetivitySlider.onValueChanged.AddListener(SensativitySliderCahnge);
+        sfxSlider.onValueChanged.AddListener(SfxSliderChange);
+        musicSlider.onValueChanged.AddListener(MusicSliderChange);
+        sensetivitySlider.onValueChanged.AddListener(SensitivitySliderChange);
     }
 
     /// <summary>
@@ -40,15 +40,15 @@ public class SettingsUI : MonoBehaviour
     {
     }
 
-    void SfxSliderCahnge(float value)
+    void SfxSliderChange(float value)
     {
     }
 
-    void MusicSliderCahnge(float value)
+    void MusicSliderChange(float value)
     {
     }
 
-    void SensativitySliderCahnge(float value)
+    void SensitivitySliderChange(float value)
     {
     }
 

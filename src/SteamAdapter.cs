@@ -198,7 +198,7 @@ public class SteamAdapter : MonoBehaviour
     }
 
     // Получение имени друга
-    public string GerFriendName(CSteamID friendId)
+    public string GetFriendName(CSteamID friendId)
     {
         return SteamFriends.GetFriendPersonaName(friendId);
     }

@@ -170,7 +170,7 @@ public class MenuJobTests : Play
 
         Do("peer join Ann", "wait 0.1");
         Assert.Equal(1, adapter.GetFriendsCount());
-        Assert.Equal("Ann", adapter.GerFriendName(adapter.GetFriendIdByIndex(0)));
+        Assert.Equal("Ann", adapter.GetFriendName(adapter.GetFriendIdByIndex(0)));
         Assert.True(adapter.IsFriendPlayingSameGame(adapter.GetFriendIdByIndex(0)));
 
         Do("click Ready", "wait 0.1");
