@@ -59,17 +59,17 @@ public class MenuUI : MonoBehaviour
         readyButton.GetComponentInChildren<Modular3DText>().Material = invincibleMaterial;
     }
 
-    void OnRoomChanged(Lobby arg0)
+    void OnRoomChanged(Lobby lobby)
     {
         // Each member index matches a player model index; models past the last member are hidden.
         for (int i = 0; i < playerModels.Count; i++)
         {
-            playerModels[i].gameObject.SetActive(i < arg0.Members.Count);
-            if (i >= arg0.Members.Count)
+            playerModels[i].gameObject.SetActive(i < lobby.Members.Count);
+            if (i >= lobby.Members.Count)
                 continue;
-            playerModels[i].gameObject.GetComponentInChildren<Modular3DText>().Text = arg0.Members[i].DisplayName;
+            playerModels[i].gameObject.GetComponentInChildren<Modular3DText>().Text = lobby.Members[i].DisplayName;
             playerModels[i].gameObject.GetComponentInChildren<Modular3DText>().Material =
-                arg0.Members[i].IsReady ? readyMaterial : invincibleMaterial;
+                lobby.Members[i].IsReady ? readyMaterial : invincibleMaterial;
         }
     }
 
@@ -108,12 +108,12 @@ public class MenuUI : MonoBehaviour
         sceneLoader.StartSceneChange();
     }
 
-    private void OnJoinedRoom(Lobby arg0)
+    private void OnJoinedRoom(Lobby lobby)
     {
-        for (int i = 0; i < arg0.Members.Count; i++)
+        for (int i = 0; i < lobby.Members.Count; i++)
         {
             playerModels[i].gameObject.SetActive(true);
-            playerModels[i].gameObject.GetComponentInChildren<Modular3DText>().Text = arg0.Members[i].DisplayName;
+            playerModels[i].gameObject.GetComponentInChildren<Modular3DText>().Text = lobby.Members[i].DisplayName;
         }
     }
 

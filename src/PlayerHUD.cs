@@ -153,9 +153,9 @@ public class PlayerHUD : MonoBehaviour
         CheckInventory("HammerWood", "SawWood", "Wood");
     }
 
-    private void OnToolEquipped(Tool obj)
+    private void OnToolEquipped(Tool tool)
     {
-        Debug.Log("OnToolEquipped " + obj.name);
+        Debug.Log("OnToolEquipped " + tool.name);
         
         isToolGrabbed = true;
         if (isBuildingGrabbed)
@@ -164,13 +164,13 @@ public class PlayerHUD : MonoBehaviour
             return;
         }
         
-        if (obj as NailHammer != null)
+        if (tool as NailHammer != null)
         {
             SwitchHint("Hammer");
             return;
         }
         
-        if (obj as Saw != null)
+        if (tool as Saw != null)
         {
             SwitchHint("Saw");
         }

@@ -119,11 +119,11 @@ public class PlayerNet : PlayerIdentity<PlayerNet>
 
         toolNet._tool.toolRigidbody.linearVelocity = _player.movement.cameraHolderTransform.forward * velocity;
 
-        float mass = Random.Range(200f, 500f);
+        float spinBase = Random.Range(200f, 500f);
         
-        Vector3 imp = new Vector3(mass * Random.Range(-1f, 1f), mass * Random.Range(-1f, 1f), mass * Random.Range(-1f, 1f));
+        Vector3 spin = new Vector3(spinBase * Random.Range(-1f, 1f), spinBase * Random.Range(-1f, 1f), spinBase * Random.Range(-1f, 1f));
         
-        toolNet._tool.toolRigidbody.angularVelocity = imp;
+        toolNet._tool.toolRigidbody.angularVelocity = spin;
 
         toolNet._tool.throwabeDamager.Throw();
         

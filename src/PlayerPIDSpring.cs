@@ -254,9 +254,9 @@ public class PlayerPIDSpring : MonoBehaviour
             tool.toolNet.toolOwner.value = null;
             tool.toolNet.DropObservers(_player.netIdentity);
             // Each spin component lies within ±500, with a random base of 200..500 per throw.
-            var val = UnityEngine.Random.Range(200f, 500f);
-            var rot = new Vector3(val * UnityEngine.Random.Range(-1f, 1f), val * UnityEngine.Random.Range(-1f, 1f), val * UnityEngine.Random.Range(-1f, 1f));
-            tool.toolRigidbody.angularVelocity = rot;
+            var spinBase = UnityEngine.Random.Range(200f, 500f);
+            var spin = new Vector3(spinBase * UnityEngine.Random.Range(-1f, 1f), spinBase * UnityEngine.Random.Range(-1f, 1f), spinBase * UnityEngine.Random.Range(-1f, 1f));
+            tool.toolRigidbody.angularVelocity = spin;
             // On the host, this overrides the camera-front position DropToolLocal just set.
             tool.transform.position = toolDropPivot.position;
             OnThrowAwayTool?.Invoke();
