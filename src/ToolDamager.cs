@@ -29,7 +29,7 @@ public class ToolDamager : MonoBehaviour
             return;
 
         var p = hit.collider.GetComponentInParent<Player>();
-        Debug.Log(((NetworkIdentity)p.netIdentity).id);
+        Debug.Log(p.netIdentity.id);
         if (p == attacker)
             return;
         
