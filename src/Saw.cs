@@ -45,10 +45,10 @@ public class Saw : Tool
         // BoxCollider reprezentujący całą komórkę
         Bounds cellBounds = originalBuilding.boxCollider.bounds;
 
-        // 1. Znajdź lokalną pozycję punktu cięcia względem oryginalnego obiektu
+        // Znajdź lokalną pozycję punktu cięcia względem oryginalnego obiektu
         Vector3 localCutPoint = originalBuilding.transform.InverseTransformPoint(cutPoint);
 
-        // 2. Pobierz parametry oryginalnego obiektu
+        // Pobierz parametry oryginalnego obiektu
         Vector3 originalPosition = originalBuilding.transform.position;
         Quaternion originalRotation = originalBuilding.transform.rotation;
         // cutAxis indykuje oś, WZDŁUŻ KTÓREJ tniemy (np. Vector3.right = X)
@@ -57,7 +57,7 @@ public class Saw : Tool
         Vector3 originalBoxSize = originalBuilding.boxCollider.size;
         Vector3 originalViewScale = originalBuilding.viewTransform.localScale;
 
-        // 3. Obliczenia do podziału
+        // Obliczenia do podziału
         // d: całkowita grubość/długość elementu wzdłuż osi cięcia (uwzględniając obrócenia)
         float d = Vector3.Dot(originalBoxSize, cutAxis);
 
@@ -74,7 +74,7 @@ public class Saw : Tool
         float factorA = -t;
         float factorB = 1.0f - t;
 
-        // 4. Tworzenie dwóch części dokładnie w punkcie injection
+        // Tworzenie dwóch części dokładnie w punkcie injection
         BuildingItem pieceBuildingA = CreatePiece(originalBuilding, originalPosition, originalRotation, cutAxis,
             factorA, originalBoxSize, originalViewScale, cellBounds.center);
         BuildingItem pieceBuildingB = CreatePiece(originalBuilding, originalPosition, originalRotation, cutAxis,
@@ -82,7 +82,7 @@ public class Saw : Tool
 
         _boot.toolsFactory.MigrateNails(originalBuilding, pieceBuildingA, pieceBuildingB, cutPoint, cutAxis);
 
-        // 5. Usunięcie oryginalnego budynku
+        // Usunięcie oryginalnego budynku
         _boot.buildingsFactory.DestroyBuilding(originalBuilding);
     }
 
@@ -95,7 +95,7 @@ public class Saw : Tool
         BuildingItem newPiece = Boot.Instantiate(_boot.buildingsFactory.GetSpawnablePrefab(original), originalPosition,
             originalRotation, original.transform.parent);
 
-        // 1. Oblicz lokalny rozmiar
+        // Oblicz lokalny rozmiar
         Vector3 localSize = originalBoxSize;
         Vector3 localScaleFactors = Vector3.one - cutAxis * (1.0f - Mathf.Abs(scaleFactor));
 

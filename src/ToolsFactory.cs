@@ -74,7 +74,7 @@ public class ToolsFactory : MonoBehaviour
 
         foreach (var nail in nailsToMigrate)
         {
-            // 1. Wyznacz strony (index 0 lub 1 w tablicy łączonych obiektów)
+            // Wyznacz strony (index 0 lub 1 w tablicy łączonych obiektów)
             int oldBuildingIndex = nail.connectedBuildings[0] == originalBuilding ? 0 : 1;
             int remoteBuildingIndex = 1 - oldBuildingIndex;
             
@@ -92,16 +92,16 @@ public class ToolsFactory : MonoBehaviour
             // [Opcjonalnie do debugowania] Zaznacz na żywo
             Debug.DrawLine(nailWorldPoint, nailWorldPoint + cuttingLineWorldAxis * 100f, Color.magenta, 10f);
 
-            // 2. Rzut do kierunku nórki (czy jest po lewej lub prawej stronie cięcia w skali globalnej)
+            // Rzut do kierunku nórki (czy jest po lewej lub prawej stronie cięcia w skali globalnej)
             float side = Vector3.Dot(nailWorldPoint - cutPoint, cuttingLineWorldAxis);
             
-            // 3. Wybierz nowego klocka, do którego będzie należeć hak gwoździa
+            // Wybierz nowego klocka, do którego będzie należeć hak gwoździa
             BuildingItem newOwnerForThisSide = side < 0 ? partA : partB;
             
-            // 4. Przenieś ją precyzyjnie, ale usuń po skończonej serii!
+            // Przenieś ją precyzyjnie, ale usuń po skończonej serii!
             nailsToDestroy.Add(nail);
 
-            // 5. Spawnuj czysty (świeży) wpięty wklejając do odpowiedniego klocka
+            // Spawnuj czysty (świeży) wpięty wklejając do odpowiedniego klocka
             HingeJoint newJoint = newOwnerForThisSide.gameObject.AddComponent<HingeJoint>();
             
             newJoint.autoConfigureConnectedAnchor = false;
